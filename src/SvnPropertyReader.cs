@@ -50,7 +50,7 @@ namespace SVNAddIn.Logic
             {
                 // A missing COM registration throws here and lands in the catch, so it is reported
                 // the same way as a missing command-line client.
-                m_subWcRev = (LibSubWCRev.SubWCRev)System.Activator.CreateInstance(Type.GetTypeFromCLSID(new Guid("F26E2640-0CFF-43DC-8325-575A3261D885")));
+                m_subWcRev = new LibSubWCRev.SubWCRev();
                 // An empty help output is taken as "svn not runnable", because executeCommandSync
                 // returns an empty string when the process cannot start.
                 String svnHelp = executeCommandSync(CMD_SVN_HELP);
