@@ -8,12 +8,9 @@ namespace SVNAddIn
     /// </summary>
     public class ThisAddIn
     {
-        private Word.Application m_application;
-
         public ThisAddIn(Word.Application application)
         {
-            m_application = application;
-            m_application.DocumentOpen += new Word.ApplicationEvents4_DocumentOpenEventHandler(application_DocumentOpen);
+            application.DocumentOpen += new Word.ApplicationEvents4_DocumentOpenEventHandler(application_DocumentOpen);
         }
 
         private void application_DocumentOpen(Word.Document doc)

@@ -64,7 +64,6 @@ namespace LibSubWCRev
             startInfo.UseShellExecute = false;
             using (Process process = Process.Start(startInfo))
             {
-                process.ErrorDataReceived += (sender, e) => { };
                 process.BeginErrorReadLine();
                 output = process.StandardOutput.ReadToEnd();
                 process.WaitForExit();
