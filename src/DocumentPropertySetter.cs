@@ -88,12 +88,16 @@ namespace SVNAddIn.Logic
         private void updateFields()
         {
             // StoryRanges covers headers, footers and other stories besides the main text;
-            // document.Fields alone would miss fields there.
-            foreach (Word.Range range in m_document.StoryRanges)
+            // document.Fields alone would miss fields there. It holds only the first range of each
+            // story type; NextStoryRange leads to the same story in later sections.
+            foreach (Word.Range storyRange in m_document.StoryRanges)
             {
-                foreach (Word.Field field in range.Fields)
+                for (Word.Range range = storyRange; range != null; range = range.NextStoryRange)
                 {
-                    field.Update();
+                    foreach (Word.Field field in range.Fields)
+                    {
+                        field.Update();
+                    }
                 }
             }
         }

@@ -39,7 +39,8 @@ namespace Microsoft.Office.Interop.Word
         public object CustomDocumentProperties { get; private set; }
 
         /// <summary>
-        /// The main text, headers, footers and the other stories, each with its own fields.
+        /// The first range of the main text, headers, footers and the other stories, each with its
+        /// own fields.
         /// </summary>
         public List<Range> StoryRanges { get; private set; }
     }
@@ -52,6 +53,11 @@ namespace Microsoft.Office.Interop.Word
         }
 
         public List<Field> Fields { get; private set; }
+
+        /// <summary>
+        /// The same story in the next section, or null.
+        /// </summary>
+        public Range NextStoryRange { get; set; }
     }
 
     public class Field

@@ -83,7 +83,7 @@ namespace SVNAddIn.Tests
         }
 
         [Fact]
-        public void OpeningADocumentInWordShowsItsSvnDetailsInFieldsOfEveryStory()
+        public void OpeningADocumentInWordShowsItsSvnDetailsInFieldsOfEveryStoryAndSection()
         {
             Word.Application application = new Word.Application();
             new ThisAddIn(application);
@@ -92,6 +92,8 @@ namespace SVNAddIn.Tests
             mainText.Fields.Add(new Word.Field(document, "DOCPROPERTY svnRevision"));
             Word.Range footer = new Word.Range();
             footer.Fields.Add(new Word.Field(document, "DOCPROPERTY reviewer"));
+            footer.NextStoryRange = new Word.Range();
+            footer.NextStoryRange.Fields.Add(new Word.Field(document, "DOCPROPERTY svnAuthor"));
             document.StoryRanges.Add(mainText);
             document.StoryRanges.Add(footer);
 
@@ -99,6 +101,7 @@ namespace SVNAddIn.Tests
 
             Assert.Equal("1", mainText.Fields[0].Result);
             Assert.Equal("Ann Lee", footer.Fields[0].Result);
+            Assert.Equal("tester", footer.NextStoryRange.Fields[0].Result);
             Assert.Equal(LanguageManager.getString("WarningNone"), property(document, "svnWarning"));
         }
 
