@@ -59,7 +59,7 @@ namespace SVNAddIn.Logic
         /// </summary>
         private void updatePropertie(string propertyName, string propertyValue)
         {
-            Microsoft.Office.Core.DocumentProperties docProperties = (Microsoft.Office.Core.DocumentProperties)(m_document.CustomDocumentProperties);
+            DocumentProperties docProperties = (DocumentProperties)m_document.CustomDocumentProperties;
             deletePropertie(propertyName);
             createPropertie(propertyName);
             docProperties[propertyName].Value = propertyValue;
@@ -67,7 +67,7 @@ namespace SVNAddIn.Logic
 
         private void createPropertie(string propertyName)
         {
-            Microsoft.Office.Core.DocumentProperties docProperties = (Microsoft.Office.Core.DocumentProperties)(m_document.CustomDocumentProperties);
+            DocumentProperties docProperties = (DocumentProperties)m_document.CustomDocumentProperties;
             if (!isDocumentPropertie(propertyName))
             {
                 // The link flag is false, so the "White Papers" argument is not used as a link
@@ -78,7 +78,7 @@ namespace SVNAddIn.Logic
 
         private void deletePropertie(string propertyName)
         {
-            Microsoft.Office.Core.DocumentProperties docProperties = (Microsoft.Office.Core.DocumentProperties)(m_document.CustomDocumentProperties);
+            DocumentProperties docProperties = (DocumentProperties)m_document.CustomDocumentProperties;
             if (isDocumentPropertie(propertyName))
             {
                 docProperties[propertyName].Delete();
@@ -108,7 +108,7 @@ namespace SVNAddIn.Logic
         /// </summary>
         private Boolean isDocumentPropertie(string propertyName)
         {
-            Microsoft.Office.Core.DocumentProperties docProperties = (Microsoft.Office.Core.DocumentProperties)(m_document.CustomDocumentProperties);
+            DocumentProperties docProperties = (DocumentProperties)m_document.CustomDocumentProperties;
             foreach (DocumentProperty docProperty in docProperties)
             {
                 if (docProperty.Name == propertyName)
