@@ -45,11 +45,11 @@ namespace SVNAddIn.Logic
             }
         }
 
-        private void updateProperties(ref Dictionary<string, string> svnKeywords)
+        private void updateProperties(ref Dictionary<string, string> properties)
         {
-            foreach (KeyValuePair<string, string> svnKeyword in svnKeywords)
+            foreach (KeyValuePair<string, string> property in properties)
             {
-                updatePropertie(svnKeyword.Key, svnKeyword.Value);
+                updatePropertie(property.Key, property.Value);
             }
         }
 

@@ -272,12 +272,12 @@ namespace SVNAddIn.Logic
                 m_svnPropget.Clear();
                 // Each property is fetched with its own svn process; a failure on one sets the
                 // flag but still records the placeholder for it.
-                foreach (String svnProplist in m_svnProplist)
+                foreach (String svnProperty in m_svnProplist)
                 {
                     string value = LanguageManager.getString("ValueCustomPropertyNotSet");
                     try
                     {
-                        string result = executeCommandSync(CMD_SVN_PROPGET_XML + " \"" + svnProplist + "\" \"" + m_path + "\"");
+                        string result = executeCommandSync(CMD_SVN_PROPGET_XML + " \"" + svnProperty + "\" \"" + m_path + "\"");
                         StringReader strReader = new StringReader(result);
                         XmlReader reader = XmlReader.Create(strReader);
                         while (reader.Read())
@@ -288,7 +288,7 @@ namespace SVNAddIn.Logic
                             if ((type == XmlNodeType.Element) && reader.Name.Equals(XML_ELEMENT_PROPERTY) && !reader.IsEmptyElement && reader.HasAttributes)
                             {
                                 String name = getNameAttribute(reader);
-                                if (name == svnProplist)
+                                if (name == svnProperty)
                                 {
                                     value = getNextText(reader);
                                 }
@@ -303,7 +303,7 @@ namespace SVNAddIn.Logic
                     {
                         // Add runs in finally so every listed name gets an entry; a name listed
                         // twice would throw here.
-                        m_svnPropget.Add(svnProplist, value);
+                        m_svnPropget.Add(svnProperty, value);
                     }
                 }
             }
