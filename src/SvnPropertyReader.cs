@@ -4,7 +4,6 @@ using System.Xml;
 using System.IO;
 using System.Collections.Generic;
 using System.Collections.Specialized;
-using System.Windows.Forms;
 
 namespace SVNAddIn.Logic
 {
